@@ -23,7 +23,7 @@ public sealed class BuddyPart
 			(Kind == BuddyPartKind.Icon ? CSV == 0 : Kind == BuddyPartKind.Negative ? CSV < 0 : CSV > 0) &&
 			(Kind != BuddyPartKind.Trigger || Mechanic >= 0 && Mechanic < PinkRecipes.Triggers.Length) &&
 			(Kind != BuddyPartKind.Effect || Mechanic is >= 0 and <= (int)PinkEffect.UseEquipment and not (int)PinkEffect.Revive) &&
-			(Kind != BuddyPartKind.Negative || Mechanic is > 0 and <= (int)PinkNegative.Blinded);
+			(Kind != BuddyPartKind.Negative || Mechanic is > 0 and <= (int)PinkNegative.ReducedRewards);
 	}
 
 	public string Label => Kind == BuddyPartKind.Icon ? "PINK ICON " + Icon + " / " + (Finish + 1) : Kind == BuddyPartKind.Trigger ? ((PinkTrigger)Mechanic).ToString() : Kind == BuddyPartKind.Negative ? ((PinkNegative)Mechanic).ToString() : ((PinkEffect)Mechanic).ToString();
@@ -75,7 +75,7 @@ public static class BuddyRules
 			PinkEffect.RepeatHit => PinkRecipes.HitTrigger(trigger),
 			PinkEffect.Opener or PinkEffect.Revive => trigger == PinkTrigger.Passive,
 			PinkEffect.SpreadStatus => trigger == PinkTrigger.StatusHit,
-			_ => trigger != PinkTrigger.Passive || effect is PinkEffect.Damage or PinkEffect.MovementSpeed or PinkEffect.CriticalChance
+			_ => trigger != PinkTrigger.Passive || effect is PinkEffect.AttackSpeed or PinkEffect.MovementSpeed or PinkEffect.CriticalChance
 		};
 	}
 

@@ -27,10 +27,10 @@ public sealed class PinkRecipeState
     public int Counter, LastEnemy;
     public readonly Dictionary<int, float> Enemies = [];
     /// <summary>
-    /// A None trigger or a failed roll never activates. Success sets both the cooldown end and the
+    /// A Passive trigger or a failed roll never activates. Success sets both the cooldown end and the
     /// effect end from the same moment.
     /// </summary>
-    public bool Activate(PinkRecipe rule, float now, bool rolled) { if (rule.Trigger == PinkTrigger.None || !rolled || now < Ready) return false; Ready = now + rule.Cooldown; Until = now + rule.Duration; return true; }
+    public bool Activate(PinkRecipe rule, float now, bool rolled) { if (rule.Trigger == PinkTrigger.Passive || !rolled || now < Ready) return false; Ready = now + rule.Cooldown; Until = now + rule.Duration; return true; }
     public bool Observe(PinkRecipe r, PinkEvent e)
     {
         // Time since last hurt grows only during combat ticks and resets outside combat.

@@ -2744,7 +2744,7 @@ namespace EntertainmentPack
                     (b.corePosition - point).sqrMagnitude <= r.Range * r.Range)
                 .OrderBy(b => (b.corePosition - point).sqrMagnitude).ToList();
             // The caster is returned even if outside Range.
-            if (r.Target == PinkTarget.SourceCharacter) return new List<CharacterBody> { body };
+            if (r.Target == PinkTarget.Self) return new List<CharacterBody> { body };
             if (r.Target == PinkTarget.NearestAlly)
             {
                 var target = list.FirstOrDefault(b => b != body);

@@ -2,9 +2,9 @@ using UnityEngine.Networking;
 namespace EntertainmentPack
 {
     /// <summary>
-    /// Slot values start at 1.
+    /// Slot values start at 1; Any (0) means every skill.
     /// </summary>
-    public enum PinkSkill:byte { Primary=1,Secondary,Utility,Special }
+    public enum PinkSkill:byte { Any=0,Primary,Secondary,Utility,Special }
     public sealed class PinkSkillChange:MessageBase
     {   public NetworkInstanceId Run,Body; public uint Sequence;
         public PinkSkill Slot; public bool Charge,Fraction; public byte Penalty;
