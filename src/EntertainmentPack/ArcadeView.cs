@@ -1283,7 +1283,7 @@ internal static class ArcadeView
         Label(new(x + 70, y + 44, width - 213, 20), "EQUIPMENT", EbayStyle(10, Color.black));
         float right = x + width - 132;
         Label(new(right, y + 3, 126, 23), "DEBIT $" + actor.MarketChestPrice, EbayStyle(10, Color.black, true));
-        if (EbayButton(new(right, y + 30, 126, 31), pointer, equipped ? "EQUIPPED" : "BUY 1", !equipped && !actor.BankPending && actor.Debit >= actor.MarketChestPrice)) ArcadeNetwork.Send(actor, -1250);
+        if (EbayButton(new(right, y + 30, 126, 31), pointer, equipped ? "EQUIPPED" : "BUY 1", !equipped && !actor.BankPending && actor.Debit >= actor.MarketChestPrice)) ArcadeNetwork.Send(actor, -1251);
     }
     private static void DrawEbayRows(ArcadeActor actor, bool buying, Vector2 pointer, float x, float width, float y, bool filter = true)
     {

@@ -207,6 +207,10 @@ namespace EntertainmentPack
         /// </summary>
         internal static uint NormalChestCost=>(uint)Mathf.Max(0,Run.instance?Run.instance.GetDifficultyScaledCost(25,Stage.instance?Stage.instance.entryDifficultyCoefficient:Run.instance?Run.instance.difficultyCoefficient:1):25);
         internal static uint LargeChestCost=>(uint)Mathf.Max(0,Run.instance?Run.instance.GetDifficultyScaledCost(Plugin.LargeChestBaseCost,Stage.instance?Stage.instance.entryDifficultyCoefficient:Run.instance?Run.instance.difficultyCoefficient:1):Plugin.LargeChestBaseCost);
+        /// <summary>
+        /// Travel booking costs this many normal chests.
+        /// </summary>
+        internal const double TravelPriceMultiplier=5;
     }
     public static class ShopRules
     {
