@@ -2913,12 +2913,12 @@ namespace EntertainmentPack
                 }
                 // Hurt recipes receive the health and barrier actually lost, and only if some was
                 // lost.
-                float before = victim.combinedHealth + victim.barrier;
+                float before = victim.combinedHealth;
                 orig(victim, info);
                 if (!generated && recipeDepth == 0 && NetworkServer.active &&
                     !info.rejected && victim && victim.body &&
                     victim.alive &&
-                    victim.combinedHealth + victim.barrier < before)
+                    victim.combinedHealth < before)
                     DispatchEvent(
                         victim.body,
                         new PinkEvent(
@@ -2926,7 +2926,7 @@ namespace EntertainmentPack
                             Time.fixedTime,
                             0f,
                             0f,
-                            before - victim.combinedHealth - victim.barrier),
+                            before - victim.combinedHealth),
                         victim.body.corePosition);
             }
             finally

@@ -42,6 +42,7 @@ public partial class EquipmentSlot : NetworkBehaviour {
     }
     bool ExecuteCore() {
         var inv = inventory;
+        if (!NetworkServer.active && hasAuthority) StandIn.Game.Command(this, 0);
         if (!NetworkServer.active || !inv || stock <= 0 || inv.GetEquipmentDisabled()) return false;
         var def = EquipmentCatalog.GetEquipmentDef(equipmentIndex);
         if (!def || !PerformEquipmentAction(def)) return false;
@@ -94,6 +95,11 @@ public partial class CharacterMotor : NetworkBehaviour {
     }
 }
 public partial class Interactor : NetworkBehaviour {
+    public float maxInteractionDistance = 3;
+    // The nearest live interactable within reach (the game's aim and sphere search, by position alone).
+    internal GameObject FindBestInteractableObject() { GameObject best = null; float reach = maxInteractionDistance;
+        foreach (var b in FindObjectsOfType<MonoBehaviour>()) if (b is IInteractable && Vector3.Distance(b.transform.position, transform.position) is var d && d <= reach) { best = b.gameObject; reach = d; }
+        return best; }
     public void AttemptInteraction(GameObject interactableObject) {
         var target = interactableObject ? interactableObject.GetComponent<IInteractable>() : null;
         if (target != null && NetworkServer.active && target.GetInteractability(this) == Interactability.Available) target.OnInteractionBegin(this);

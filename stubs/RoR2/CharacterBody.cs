@@ -138,6 +138,7 @@ public partial class CharacterBody : NetworkBehaviour {
     internal void OnSkillActivated(GenericSkill skill) {
         if (hasEffectiveAuthority) onSkillActivatedAuthority?.Invoke(skill);
         if (NetworkServer.active) onSkillActivatedServer?.Invoke(skill);
+        else if (hasEffectiveAuthority) StandIn.Game.Command(this, 1, Array.IndexOf(GetComponents<GenericSkill>(), skill));
     }
 }
 }

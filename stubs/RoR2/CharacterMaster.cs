@@ -38,8 +38,11 @@ public partial class CharacterMaster : NetworkBehaviour {
         body.master = this; bodyInstanceObject = go; lostBodyToDeath = false;
         if (body.teamComponent) body.teamComponent.teamIndex = teamIndex;
         if (!go.GetComponent<NetworkIdentity>()) go.AddComponent<NetworkIdentity>();
-        NetworkServer.Spawn(go);
+        // A player's body belongs to its user's connection; a remote owner is told its ids.
+        var owner = playerCharacterMasterController && playerCharacterMasterController.networkUser ? playerCharacterMasterController.networkUser.connectionToClient : null;
+        NetworkServer.SpawnWithClientAuthority(go, owner);
         body.RecalculateStats();
+        if (NetworkServer.active && owner != null && owner.connectionId != 0) StandIn.Game.SendPlayer(this);
         return body;
     }
     public void DestroyBody() { if (bodyInstanceObject) { Destroy(bodyInstanceObject); bodyInstanceObject = null; } }

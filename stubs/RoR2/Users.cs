@@ -41,10 +41,10 @@ public partial class PlayerCharacterMasterController : NetworkBehaviour {
     public NetworkUser networkUser { get => user; set { user = value; if (value) value.masterController = this; } }
     public CharacterMaster master => GetComponent<CharacterMaster>();
     public CharacterBody body => master ? master.GetBody() : null;
-    bool equipmentHeld;
+    bool equipmentHeld, interactHeld;
     void OnEnable() => list.Add(this);
     void OnDisable() => list.Remove(this);
-    // The local player's Rewired buttons (6 equipment, 7-10 the four skills) drive the body's inputs, skills and equipment.
+    // The local player's Rewired buttons (5 interact, 6 equipment, 7-10 the four skills) drive the body's inputs, interactions, skills and equipment.
     void FixedUpdate() {
         var input = user && user.localUser != null ? user.localUser.inputPlayer : null; var body = this.body;
         if (input == null || !body) return;
@@ -54,6 +54,9 @@ public partial class PlayerCharacterMasterController : NetworkBehaviour {
         bool equipment = input.GetButton(6);
         if (equipment && !equipmentHeld && body.equipmentSlot) body.equipmentSlot.ExecuteIfReady();
         equipmentHeld = equipment;
+        bool interact = input.GetButton(5); var interactor = body.GetComponent<Interactor>();
+        if (interact && !interactHeld && interactor) interactor.AttemptInteraction(interactor.FindBestInteractableObject());
+        interactHeld = interact;
     }
 }
 public partial class CameraRigController : MonoBehaviour {

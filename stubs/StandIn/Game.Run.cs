@@ -73,7 +73,7 @@ public static partial class Game {
             localUser.eventSystem = events.AddComponent<MPEventSystem>(); localUser.eventSystem.localUser = localUser;
             user.SetLocalUser(localUser);
             var rigObject = new GameObject("CameraRig"); Object.DontDestroyOnLoad(rigObject);
-            var camera = new GameObject("SceneCamera"); camera.transform.SetParent(rigObject.transform, false);
+            var camera = new GameObject("SceneCamera") { tag = "MainCamera" }; camera.transform.SetParent(rigObject.transform, false);
             var rig = rigObject.AddComponent<CameraRigController>(); rig.sceneCam = camera.AddComponent<Camera>(); rig.localUserViewer = localUser;
         }
         var masterObject = new GameObject("PlayerMaster"); Object.DontDestroyOnLoad(masterObject);

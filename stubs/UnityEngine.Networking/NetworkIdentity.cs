@@ -9,12 +9,13 @@ public sealed partial class NetworkIdentity : MonoBehaviour {
     public NetworkInstanceId netId=>id;
     public bool hasAuthority{get;internal set;}
     public NetworkConnection connectionToClient{get;internal set;}
+    public NetworkConnection clientAuthorityOwner{get;internal set;}
     internal bool Registered=>!id.IsEmpty()&&spawned.TryGetValue(id,out var o)&&ReferenceEquals(o,this);
     // Gives this object an id (a new unique one unless the peer's id is given) and makes Find resolve it.
     internal void Register(NetworkInstanceId value=default){if(Registered)spawned.Remove(id);id=value.IsEmpty()?new NetworkInstanceId(++lastId):value;spawned[id]=this;}
     internal static GameObject Find(NetworkInstanceId netId)=>spawned.TryGetValue(netId,out var found)&&found?found.gameObject:null;
     // A copy made by Instantiate carries the original's fields but is not that spawned object.
-    void Awake(){if(!Registered){id=default;hasAuthority=false;connectionToClient=null;}}
+    void Awake(){if(!Registered){id=default;hasAuthority=false;connectionToClient=clientAuthorityOwner=null;}}
     void OnDestroy(){if(Registered)spawned.Remove(id);}
 }
 

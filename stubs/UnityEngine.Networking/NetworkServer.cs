@@ -16,7 +16,7 @@ public static partial class NetworkServer {
         if(!active||!obj)return false;
         var view=obj.GetComponent<NetworkIdentity>();if(!view)view=obj.AddComponent<NetworkIdentity>();
         if(!view.Registered)view.Register();
-        view.hasAuthority=conn==null||conn.connectionId==0;return true;
+        view.hasAuthority=conn==null||conn.connectionId==0;view.clientAuthorityOwner=conn;return true;
     }
     // A player object (NetworkUser): its connectionToClient is the client's connection, which handlers see as msg.conn.
     public static bool AddPlayerForConnection(NetworkConnection conn,GameObject player,short playerControllerId){

@@ -253,7 +253,8 @@ public static partial class Mathf {
 }
 
 public static partial class Random {
-    static readonly System.Random rng=new();
+    static System.Random rng=new();
+    public static void InitState(int seed)=>rng=new System.Random(seed);
     public static float value=>(float)rng.NextDouble();
     public static float Range(float min,float max)=>min+(float)rng.NextDouble()*(max-min);
     public static int Range(int min,int max)=>max>min?rng.Next(min,max):min;
