@@ -11,29 +11,15 @@ using Xunit;
 // browsing, browsing itself and the authored pages, driven as a player does: walking, buttons, clicks and keys.
 public class DesktopTests
 {
-    static Rewired.Player Input => Game.Players[0].networkUser.localUser.inputPlayer;
-    static void Press(int button) { Game.HoldButton(Input, button, true); Game.Frame(2); Game.HoldButton(Input, button, false); Game.Frame(2); }
-    static void Click(string text, int nth = 0) { var t = Game.Screen.Texts.Where(t => !t.Clipped && t.Value == text).ElementAtOrDefault(nth) ?? Game.Screen.Find(text) ?? throw new Exception("Not drawn: " + text); Game.Click(t.Center.x, t.Center.y); Game.Frame(2); }
-    static CharacterBody Portable() { var body = Host.Run(); body.inventory.SetEquipmentIndex(PortableComputer.Definition.equipmentIndex); Press(6); return body; }
     static bool Browsing => Game.Screen.Find("TORRARO") != null;
-    // The stage's shrine, then the player walks up to it and presses interact.
-    static ComputerShrine WalkToShrine(CharacterBody body)
-    {
-        Game.Frame(150);
-        var shrine = UnityEngine.Object.FindObjectsOfType<ComputerShrine>().Single();
-        var way = shrine.transform.position - body.footPosition; way.y = 0;
-        body.inputBank.moveVector = way.normalized; Game.Frame(Mathf.CeilToInt((way.magnitude - 2) / body.moveSpeed * 60)); body.inputBank.moveVector = Vector3.zero; Game.Frame(10);
-        Press(5);
-        return shrine;
-    }
 
     [Fact]
     public void WalkingToTheShrineAndInteractingOpensTheBrowser()
     {
         var body = Host.Run();
-        Press(5);
+        Host.Press(5);
         Assert.False(Browsing);
-        var shrine = WalkToShrine(body);
+        var shrine = Host.WalkToShrine(body);
         Assert.InRange(Vector3.Distance(body.footPosition, shrine.transform.position), 1, 3);
         Assert.Equal("BROWSE TALVAZA", shrine.GetContextString(body.GetComponent<Interactor>()));
         foreach (var part in new[] { "SHRINE OF THE DESKTOP", "GOLD $", "DEBIT $0", "LUNAR 0", "VOID 0", "TALVAZA - TORRARO", "http://home.micro/", "Search Talvaza", "ebayzaar", "MapQuest V" }) Assert.NotNull(Game.Screen.Find(part));
@@ -45,7 +31,7 @@ public class DesktopTests
     [Fact]
     public void ThePortableComputerOpensTheBrowserAwayFromAnyShrine()
     {
-        var body = Portable();
+        var body = Host.Browse();
         Assert.Empty(UnityEngine.Object.FindObjectsOfType<ComputerShrine>());
         Assert.NotNull(Game.Screen.Find("PORTABLE COMPUTER"));
         Assert.NotNull(Game.Screen.Find("Search Talvaza"));
@@ -59,24 +45,24 @@ public class DesktopTests
     public void TheBrowserClosesByButtonKeyPauseDistanceStageAndDeath()
     {
         var body = Host.Run();
-        var shrine = WalkToShrine(body);
+        var shrine = Host.WalkToShrine(body);
         var near = body.transform.position;
         void Closed(string how) { Game.Frame(30); Assert.False(Browsing, how); Assert.False(DesktopProtection.Protects(body), how); Assert.False(body.HasBuff(DesktopProtection.Locked), how); }
         Assert.True(Browsing);
         uint round = ComputerTerminals.Resolve(body.gameObject).Round;
-        Click("X"); Closed("X");
+        Host.Click("X"); Closed("X");
         Assert.Equal(round + 1, ComputerTerminals.Resolve(body.gameObject).Round);
-        Press(5); Assert.True(Browsing);
+        Host.Press(5); Assert.True(Browsing);
         Game.Key(KeyCode.Escape); Closed("Escape");
         Assert.Null(Game.Players[0].networkUser.localUser.pauseScreenController);
-        Press(5); Assert.True(Browsing);
+        Host.Press(5); Assert.True(Browsing);
         Assert.Null(RoR2.UI.PauseScreenController.InstantiatePauseScreen(false)); Closed("pause menu");
-        Press(5); Assert.True(Browsing);
+        Host.Press(5); Assert.True(Browsing);
         // Movement is frozen while browsing, so the body is carried off (as a push or a teleport would) past 18 m.
         body.transform.position = shrine.transform.position + (near - shrine.transform.position).normalized * 19; Closed("distance");
-        body.transform.position = near; Press(5); Assert.True(Browsing);
+        body.transform.position = near; Host.Press(5); Assert.True(Browsing);
         Game.NextStage(); Closed("stage");
-        body = Game.Players[0].master.GetBody(); WalkToShrine(body); Assert.True(Browsing);
+        body = Game.Players[0].master.GetBody(); Host.WalkToShrine(body); Assert.True(Browsing);
         // Protection rejects every killing blow and pins health, so death while browsing is the body's removal.
         UnityEngine.Object.Destroy(body.gameObject); Game.Frame(30);
         Assert.False(Browsing); Assert.Null(ComputerTerminals.Local); Assert.Equal(0, Game.Players[0].networkUser.localUser.eventSystem.cursorOpenerCount);
@@ -89,7 +75,7 @@ public class DesktopTests
         body.baseMaxShield = 40; body.RecalculateStats();
         body.inventory.SetEquipmentIndex(RoR2Content.Equipment.CommandMissile.equipmentIndex);
         health.TakeDamage(new DamageInfo { damage = 60, position = body.corePosition });
-        WalkToShrine(body);
+        Host.WalkToShrine(body);
         Assert.True(Browsing);
         var lemurian = Game.SpawnMonster("LemurianMaster", body.footPosition + Vector3.forward * 6);
         var ai = lemurian.GetComponent<RoR2.CharacterAI.BaseAI>();
@@ -107,8 +93,8 @@ public class DesktopTests
             Assert.Equal(can, health.Heal(5, default) > 0);
             health.AddBarrier(20); Assert.Equal(can, health.barrier > 0);
             health.RechargeShieldFull(); Assert.Equal(can, health.shield == health.fullShield);
-            Press(8); Assert.Equal(can, body.skillLocator.secondary.stock == 0);
-            Press(6); Assert.Equal(can, body.equipmentSlot.stock == 0);
+            Host.Press(8); Assert.Equal(can, body.skillLocator.secondary.stock == 0);
+            Host.Press(6); Assert.Equal(can, body.equipmentSlot.stock == 0);
             var at = body.footPosition; body.inputBank.moveVector = Vector3.right; Game.Frame(20); body.inputBank.moveVector = Vector3.zero;
             Assert.Equal(can, Vector3.Distance(at, body.footPosition) > 1);
         }
@@ -122,34 +108,34 @@ public class DesktopTests
     [Fact]
     public void BrowsingFollowsClicksKeysAndTheWheel()
     {
-        Portable();
+        Host.Browse();
         string Address() => Game.Screen.Find("http://").Value;
-        Click("Riskipedia"); Assert.Equal("http://riskipedia.micro/", Address());
-        Click("<"); Assert.Equal("http://home.micro/", Address());
-        Click(">", 1); Assert.Equal("http://riskipedia.micro/", Address());
-        Click("HOME"); Click("About Talvaza"); Assert.Equal("http://home.micro/about", Address());
-        Click("BACK TO TALVAZA"); Assert.Equal("http://home.micro/", Address());
-        Click("FAVORITES"); Assert.NotNull(Game.Screen.Find("AURELIONITE BANK"));
-        Click("DRONES-R-US"); Assert.Equal("http://drones-r-us.micro/", Address()); Assert.Null(Game.Screen.Find("AURELIONITE BANK"));
+        Host.Click("Riskipedia"); Assert.Equal("http://riskipedia.micro/", Address());
+        Host.Click("<"); Assert.Equal("http://home.micro/", Address());
+        Host.Click(">", 1); Assert.Equal("http://riskipedia.micro/", Address());
+        Host.Click("HOME"); Host.Click("About Talvaza"); Assert.Equal("http://home.micro/about", Address());
+        Host.Click("BACK TO TALVAZA"); Assert.Equal("http://home.micro/", Address());
+        Host.Click("FAVORITES"); Assert.NotNull(Game.Screen.Find("AURELIONITE BANK"));
+        Host.Click("DRONES-R-US"); Assert.Equal("http://drones-r-us.micro/", Address()); Assert.Null(Game.Screen.Find("AURELIONITE BANK"));
         Assert.Null(Game.Screen.Find("MICRO-NET HOME"));
         Game.MouseAt(1000, 600); Game.Wheel(10); Game.Frame();
         Assert.NotNull(Game.Screen.Find("MICRO-NET HOME"));
-        Click("REFRESH"); Assert.Null(Game.Screen.Find("MICRO-NET HOME"));
-        Click("HOME");
+        Host.Click("REFRESH"); Assert.Null(Game.Screen.Find("MICRO-NET HOME"));
+        Host.Click("HOME");
         Game.MouseAt(1000, 600); Game.Type("bank"); Game.Frame();
         Assert.NotNull(Game.Screen.Find("Aurelionite Bank")); Assert.Null(Game.Screen.Find("ebayzaar"));
         Game.Key(KeyCode.Return); Game.Frame(); Assert.Equal("http://bankofaurelionite.micro/", Address());
-        Click("HOME"); Game.MouseAt(1000, 600); Game.Key(KeyCode.Return); Game.Frame(); Assert.Equal("http://home.micro/", Address());
+        Host.Click("HOME"); Game.MouseAt(1000, 600); Game.Key(KeyCode.Return); Game.Frame(); Assert.Equal("http://home.micro/", Address());
         Assert.NotNull(Game.Screen.Find("ebayzaar"));
     }
 
     [Fact]
     public void TheShippedDesignAddsItsPageTileAndGames()
     {
-        Portable();
-        Click("GUESTBOOK");
+        Host.Browse();
+        Host.Click("GUESTBOOK");
         Assert.NotNull(Game.Screen.Find("Thanks for visiting! Sign the guestbook."));
-        Click("BACK TO TALVAZA"); Assert.NotNull(Game.Screen.Find("Search Talvaza"));
+        Host.Click("BACK TO TALVAZA"); Assert.NotNull(Game.Screen.Find("Search Talvaza"));
         var game = AuthoredCatalog.Game(128);
         Assert.Equal("CLICK THE BOX", game.title);
         var round = new AuthoredRound(game);

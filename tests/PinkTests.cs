@@ -28,7 +28,6 @@ public class PinkTests
     static void Hit(CharacterBody attacker, CharacterBody victim, float damage) => victim.healthComponent.TakeDamage(new DamageInfo { attacker = attacker.gameObject, inflictor = attacker.gameObject, damage = damage, position = victim.corePosition, procCoefficient = 1 });
     static void Near(float expected, float actual) => Assert.Equal(expected, actual, 2);
     // A Rewired button of the first player, held for one frame: 6 equipment, 7 to 10 the skills.
-    static void Press(int action) { var input = Game.Players[0].networkUser.localUser.inputPlayer; Game.HoldButton(input, action, true); Game.Frame(); Game.HoldButton(input, action, false); Game.Frame(); }
     static void PickUp(CharacterBody body, ItemIndex item)
     {
         var info = new GenericPickupController.CreatePickupInfo { pickup = new UniquePickup(PickupCatalog.FindPickupIndex(item)), position = body.corePosition };
@@ -94,7 +93,7 @@ public class PinkTests
         foreach (var r in new[] { R(PinkTrigger.Skill, PinkEffect.AttackSpeed, .5f, 0, PinkSkill.Secondary), R(PinkTrigger.SkillRecharge, PinkEffect.Heal, .1f, 0, PinkSkill.Secondary),
             R(PinkTrigger.ItemPickup, PinkEffect.SkillCharge, 1, 0, PinkSkill.Utility), fruit, R(PinkTrigger.Hurt, PinkEffect.Barrier, .2f, 0, 0, 5), block }) Own(body, r);
         Game.Frame(300);
-        Press(8);
+        Host.Press(8, 1);
         Assert.Equal(1.5f, body.attackSpeed);
         var monster = Dummy("LemurianMaster", 5);
         Hit(monster, body, 50);
@@ -105,9 +104,9 @@ public class PinkTests
         Game.Frame(6);
         Near(before + 11 + frames / 60f, health.health);
         // The special skill uses a Foreign Fruit; the missile launcher's use arms a block that rejects the next hit.
-        Press(10);
+        Host.Press(10, 1);
         Assert.Equal(health.fullHealth, health.health);
-        Press(6);
+        Host.Press(6, 1);
         float combined = health.combinedHealth; Hit(monster, body, 20);
         Assert.Equal(combined, health.combinedHealth);
         body.skillLocator.utility.stock = 0;
@@ -150,10 +149,10 @@ public class PinkTests
             jam, R(PinkTrigger.Hurt, 0, .5f, PinkNegative.SkillCharge, PinkSkill.Secondary, 5), burn }) Own(body, r);
         var monster = Dummy("LemurianMaster", 5);
         Game.Frame(2);
-        Press(8);
+        Host.Press(8, 1);
         Assert.Equal((77f, 77f), (body.maxHealth, health.health));
         // The special skill throws its user back 5 m/s, less two frames of braking.
-        Press(10);
+        Host.Press(10, 1);
         Near(-5 + 2 * 80 / 60f, body.characterMotor.velocity.z);
         Game.Frame(300);
         Assert.Equal(110f, body.maxHealth);
@@ -213,7 +212,7 @@ public class PinkTests
         crit += Own(body, penalty).Recipes[1].Amount;
         Game.Frame();
         Assert.Equal((1.5f, 1 + crit, 12f), (body.attackSpeed, body.crit, body.damage));
-        Press(8);
+        Host.Press(8, 1);
         Assert.Equal(8.4f, body.damage);
         Game.Frame(130);
         Assert.Equal(12f, body.damage);
@@ -287,7 +286,7 @@ public class PinkTests
         Hit(body, monster, 1);
         Near(before - 351, monster.healthComponent.health);
         // A health cost of three natural hits takes what the self-damage budget holds: 15 a second.
-        Press(8);
+        Host.Press(8, 1);
         Near(body.healthComponent.fullHealth - 15 + 2 / 60f, body.healthComponent.health);
     }
 

@@ -14,12 +14,11 @@ public class ServiceTests : IDisposable
     // Each test starts and leaves the profile's Bonzi and bank folders empty, so no other test sees its files.
     public ServiceTests() => Dispose();
     public void Dispose() { foreach (var store in new[] { "Bonzi", "Bank" }) { string folder = Path.Combine(Application.persistentDataPath, "MicroGamer", store); if (Directory.Exists(folder)) Directory.Delete(folder, true); } }
-    static void Button(int id) { var input = Game.Players[0].networkUser.localUser.inputPlayer; Game.HoldButton(input, id, true); Game.Frame(2); Game.HoldButton(input, id, false); Game.Frame(2); }
     static Drawn.Text At(string text, int nth = 0) => Game.Screen.Texts.Where(t => !t.Clipped && t.Value.StartsWith(text)).ElementAtOrDefault(nth);
     static void Press(string text, int nth = 0) { var t = At(text, nth) ?? throw new Exception("Not drawn: " + text); Game.Click(t.Center.x, t.Center.y); Game.Frame(2); }
     static string Page => string.Join(" | ", Game.Screen.Texts.Where(t => !t.Clipped).Select(t => t.Value));
     // The player opens the Portable Computer and the site's home tile; a second later its snapshot is drawn.
-    static void Open(CharacterBody body, string site) { body.inventory.SetEquipmentIndex(PortableComputer.Definition.equipmentIndex); Button(6); Press(site); Game.Frame(70); }
+    static void Open(CharacterBody body, string site) { body.inventory.SetEquipmentIndex(PortableComputer.Definition.equipmentIndex); Host.Press(6); Press(site); Game.Frame(70); }
     static CharacterBody Run(string site, int players = 1) { var body = Host.Run(players); Open(body, site); return body; }
     // The title bar's ">" moves the whole wallet to debit.
     static void Deposit(CharacterBody body, uint gold) { body.master.money = gold; Game.Frame(30); Press(">"); }
