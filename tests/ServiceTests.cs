@@ -27,20 +27,26 @@ public class ServiceTests : IDisposable
     [Fact]
     public void BonziOnlineRedeemsACoinBuildsAPinkItemAndKeepsCorruptedAssetsInTheBuddyFile()
     {
-        var body = Run("Bonzi Online");
-        var actor = ComputerTerminals.Local; var user = Game.Players[0].networkUser;
-        Assert.Contains(actor.ShopKeeper, new[] { 1, 2 });
-        if (actor.ShopKeeper == 1) Assert.Contains(Enumerable.Range(0, BonziLines.Count), i => At(BonziLines.At(i).Text) != null);
-        Assert.NotNull(At("COLLECTION READY"));
-        Assert.NotNull(At("OWNED ASSETS / 0"));
-        BuddyNetwork.Reward(new[] { body.master.netId }, true); Game.Frame(70);
-        Press("REDEEM CORRUPTED COIN / 3 ASSETS"); Game.Frame(70);
-        Assert.NotNull(At("PERMANENT COMPONENT SAVED"));
-        Assert.NotNull(At("OWNED ASSETS / 3"));
-        var saved = File.ReadAllLines(Directory.GetFiles(Path.Combine(Application.persistentDataPath, "MicroGamer", "Bonzi"), "*.buddy").Single());
-        Assert.Equal("BONZI-1", saved[0]);
-        Assert.Equal(3, saved[2].Split(';').Length);
-        Press("TRIGGER / CORRUPTED / 3 CSV"); Press("EFFECT / CORRUPTED /");
+        // The redeemed assets are random: a player whose first trigger and effect don't build together starts over.
+        CharacterBody body; NetworkUser user;
+        do
+        {
+            Dispose(); body = Run("Bonzi Online"); user = Game.Players[0].networkUser;
+            var actor = ComputerTerminals.Local;
+            Assert.Contains(actor.ShopKeeper, new[] { 1, 2 });
+            if (actor.ShopKeeper == 1) Assert.Contains(Enumerable.Range(0, BonziLines.Count), i => At(BonziLines.At(i).Text) != null);
+            Assert.NotNull(At("COLLECTION READY"));
+            Assert.NotNull(At("OWNED ASSETS / 0"));
+            BuddyNetwork.Reward(new[] { body.master.netId }, true); Game.Frame(70);
+            Press("REDEEM CORRUPTED COIN / 3 ASSETS"); Game.Frame(70);
+            Assert.NotNull(At("PERMANENT COMPONENT SAVED"));
+            Assert.NotNull(At("OWNED ASSETS / 3"));
+            var saved = File.ReadAllLines(Directory.GetFiles(Path.Combine(Application.persistentDataPath, "MicroGamer", "Bonzi"), "*.buddy").Single());
+            Assert.Equal("BONZI-1", saved[0]);
+            Assert.Equal(3, saved[2].Split(';').Length);
+        }
+        while (BuddyRules.Build(null, BuddyRules.Owned(BuddyNetwork.Book(body.master).Parts, 2)[0], BuddyRules.Owned(BuddyNetwork.Book(body.master).Parts, 1)[0], null, null, null, null) == null);
+        Press("TRIGGER / CORRUPTED /"); Press("EFFECT / CORRUPTED /");
         var price = uint.Parse(Game.Screen.Texts.First(t => t.Value.Contains(" CSV / COST $")).Value.Split('$')[1]);
         // Not enough debit: the build is refused and nothing changes hands.
         Press("BUILD PINK ITEM");
@@ -57,7 +63,7 @@ public class ServiceTests : IDisposable
         body = Host.Run(); Open(body, "Bonzi Online");
         Assert.NotNull(At("COLLECTION READY"));
         Assert.NotNull(At("OWNED ASSETS / 3"));
-        Assert.NotNull(At("TRIGGER / CORRUPTED / 3 CSV"));
+        Assert.NotNull(At("TRIGGER / CORRUPTED /"));
     }
 
     [Fact]
