@@ -73,10 +73,7 @@ internal static class AuthoredContent
                     }
                 }
 
-                foreach (AuthorGame game in pack.games)
-                {
-                    AuthoredCatalog.Register(game);
-                }
+                foreach (AuthorGame game in pack.games) AuthoredCatalog.Register(game);
                 packs.Add(pack.id);
                 foreach (AuthorAsset asset in pack.assets)
                 {
