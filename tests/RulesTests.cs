@@ -151,6 +151,9 @@ public class RecipeRulesTests
                 Assert.Equal(PinkRecipes.Signature(roll), PinkRecipes.Signature(PinkRecipes.Roll(1, 0, seed % 10, budget, seed)));
             }
         Assert.Contains(PinkRecipes.RollWithEffect(1, 0, 0, 20, 7, PinkEffect.Revive).Recipes, r => r.Effect == PinkEffect.Revive);
+        // Triggering an equipment waits a quarter to 1.25 times the equipment's own cooldown (Secondary).
+        var use = PinkRecipes.RollWithEffect(1, 0, 0, 20, 3, PinkEffect.UseEquipment).Recipes.First(r => r.Effect == PinkEffect.UseEquipment);
+        Assert.InRange(use.Cooldown, PinkRecipes.Nice(.25f * use.Secondary), PinkRecipes.Nice(1.25f * use.Secondary));
     }
 
     [Fact]

@@ -31,6 +31,7 @@ public class ShopTests
         Host.Click("ebayzaar"); Host.Click("BUY AN ITEM", 1); Host.Click("BUY 1");
         Assert.Equal(PortableComputer.Definition.equipmentIndex, inventory.currentEquipmentIndex);
         Assert.NotNull(At("EQUIPPED"));
+        Assert.Equal(1000 - market.ChestPrice, Debit(body)); // paid once, though the taken pickup is still whole until the frame ends
         var offer = market.Selling[0]; var rarity = offer.Rarity.ToString().ToUpperInvariant();
         Host.Click(rarity + " ITEMS");
         Assert.All(Game.Screen.Texts.Where(t => t.Value.Contains(" | OWNED ")), t => Assert.StartsWith(rarity + " | ", t.Value));

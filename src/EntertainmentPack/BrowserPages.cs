@@ -202,7 +202,7 @@ namespace EntertainmentPack
             if (BrowserPages.Find(address) == null) return false;
             address = BrowserPages.Normalize(address);
             // Revisiting the current page adds no duplicate entry.
-            if (current >= 0 && addresses[current] == address) return true;
+            if (current >= 0 && string.Equals(addresses[current], address, StringComparison.OrdinalIgnoreCase)) return true;
             // A new visit drops the forward entries, as a browser does.
             if (CanForward) addresses.RemoveRange(current + 1, addresses.Count - current - 1);
             addresses.Add(address);

@@ -108,9 +108,9 @@ namespace EntertainmentPack
                 item.pickupModelPrefab = BuddyArt.Pickup;
             }
             else if (baseItem) item.pickupIconSprite = HandcraftedIcons.Get(baseItem, roll.Finish) ?? Plugin.Icon;
-            // This runs after both icon branches, so the pickup mirrors the final sprite. If
-            // neither branch applies, the sprite left from Build or Reset is used.
-            if (pickup != null) { pickup.iconSprite = item.pickupIconSprite; pickup.iconTexture = item.pickupIconSprite.texture; }
+            // This runs after both icon branches, so the pickup mirrors the final sprite and model.
+            // If neither branch applies, the sprite left from Build or Reset is used.
+            if (pickup != null) { pickup.iconSprite = item.pickupIconSprite; pickup.iconTexture = item.pickupIconSprite.texture; pickup.displayPrefab = item.pickupModelPrefab; }
         }
 
         internal static void RefreshDisplays()

@@ -148,7 +148,7 @@ public sealed class PinkBodyObserver : MonoBehaviour
         if (NetworkServer.active || !body || !body.hasAuthority || !skill.skillDef || skill.skillDef.stockToConsume <= 0 || skill.CalculateFinalRechargeInterval() <= .05f) return;
         // Lowers the cached stock below max, so a skill that is used and refilled between two
         // polls still shows a rise to full stock and is reported.
-        Refresh(); int index = Array.IndexOf(SlotArray(), skill); if (index >= 0) stocks[index] = Mathf.Min(stocks[index], Mathf.Max(0, skill.maxStock - 1));
+        var slots = SlotArray(); if (stocks.Length != slots.Length) Refresh(); int index = Array.IndexOf(slots, skill); if (index >= 0) stocks[index] = Mathf.Min(stocks[index], Mathf.Max(0, skill.maxStock - 1));
     }
     GenericSkill[] SlotArray() { var loc = body.skillLocator; return loc ? [loc.primary, loc.secondary, loc.utility, loc.special] : []; }
     internal void Refresh() { var slots = SlotArray(); stocks = slots.Select(s => s ? s.stock : 0).ToArray(); }

@@ -3669,15 +3669,19 @@ namespace EntertainmentPack
                     // Invalid body id marks a dead or missing body. Clients then ignore the
                     // snapshot because it matches no body.
                     var body2BodyId = alive ? body.netId : NetworkInstanceId.Invalid;
-                    // A snapshot is sent when any stat, the body id or rootedness changed, and
-                    // otherwise once per heartbeat second. A late joiner or a lost message is
+                    float health = alive ? Penalty(body, PinkNegative.MaximumHealth) : 0f, healing = alive ? Penalty(body, PinkNegative.Healing) : 0f,
+                        regen = alive ? Penalty(body, PinkNegative.Regeneration) : 0f, gold = alive ? Penalty(body, PinkNegative.ReducedRewards) : 0f;
+                    // A snapshot is sent when any stat, penalty, the body id or rootedness changed,
+                    // and otherwise once per heartbeat second. A late joiner or a lost message is
                     // corrected within a second.
                     bool changed = !runtimeSnapshots.TryGetValue(master.netId, out var previous) ||
                         previous.Body != body2BodyId ||
                         previous.Attack != bonus.Attack || previous.Movement != bonus.Movement ||
                         previous.Crit != bonus.Crit || previous.CritDamage != bonus.CritDamage ||
                         previous.Armor != bonus.Armor || previous.Rooted != bonus.Rooted ||
-                        previous.Damage != bonus.Damage;
+                        previous.Damage != bonus.Damage ||
+                        previous.HealthPenalty != health || previous.HealingPenalty != healing ||
+                        previous.RegenPenalty != regen || previous.GoldPenalty != gold;
                     if (changed || heartbeat)
                     {
                         var message = new PinkRuntimeMessage
@@ -3693,18 +3697,10 @@ namespace EntertainmentPack
                             Armor = bonus.Armor,
                             Rooted = bonus.Rooted,
                             Damage = bonus.Damage,
-                            HealthPenalty = alive
-                                ? Penalty(body, PinkNegative.MaximumHealth)
-                                : 0f,
-                            HealingPenalty = alive
-                                ? Penalty(body, PinkNegative.Healing)
-                                : 0f,
-                            RegenPenalty = alive
-                                ? Penalty(body, PinkNegative.Regeneration)
-                                : 0f,
-                            GoldPenalty = alive
-                                ? Penalty(body, PinkNegative.ReducedRewards)
-                                : 0f
+                            HealthPenalty = health,
+                            HealingPenalty = healing,
+                            RegenPenalty = regen,
+                            GoldPenalty = gold
                         };
                         runtimeSnapshots[master.netId] = message;
                         NetworkServer.SendToAll(RuntimeMessageId, message);

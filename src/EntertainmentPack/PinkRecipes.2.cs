@@ -518,8 +518,10 @@ namespace EntertainmentPack
                     // Only hit triggers roll a proc chance; every other trigger always fires.
                     r.Chance = HitTrigger(r.Trigger) ? Rp(.15f, .45f) : 1;
                     // Discrete effects get at least 4 s, and stat effects may go up to 12 s
-                    // instead of 8 s.
-                    r.Cooldown = r.Trigger == PinkTrigger.Passive ? 0 : Rp(Discrete(effect) ? 4 : 1, Stat(effect) ? 12 : 8);
+                    // instead of 8 s. UseEquipment keeps its cooldown from above; the draw is
+                    // still made, so the sequence stays fixed.
+                    var cooldown = r.Trigger == PinkTrigger.Passive ? 0 : Rp(Discrete(effect) ? 4 : 1, Stat(effect) ? 12 : 8);
+                    if (effect != PinkEffect.UseEquipment) r.Cooldown = cooldown;
                     r.TriggerValue = r.Trigger switch
                     {
                         PinkTrigger.AboveHealthHit => Rp(.50f, .90f), PinkTrigger.BelowHealthHit => Rp(.15f, .50f),

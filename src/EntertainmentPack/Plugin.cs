@@ -187,9 +187,10 @@ namespace EntertainmentPack
             // The error is logged rather than rethrown, so the panel's state still decides the
             // result.
             try{panel.OnInteractionBegin(interactor);}catch(Exception ex){UnityEngine.Debug.LogError("TORRARO: computer equipment delivery: "+ex.Message);}
-            // Counts as taken when the pickup is gone or now holds another item (a swap); an
+            // Counts as taken when the pickup is gone, now holds another item (a swap) or the body
+            // holds the computer (a granted pickup is destroyed only at the frame's end); an
             // untouched pickup is destroyed so nothing is left lying on the ground.
-            bool taken=!panel||panel.pickup.pickupIndex!=pickup;if(!taken&&panel)NetworkServer.Destroy(panel.gameObject);return taken;
+            bool taken=!panel||panel.pickup.pickupIndex!=pickup||body.inventory.currentEquipmentIndex==Definition.equipmentIndex;if(!taken&&panel)NetworkServer.Destroy(panel.gameObject);return taken;
         }
         internal static void Dispose()
         {

@@ -94,10 +94,10 @@ public partial class GenericPickupController : MonoBehaviour, IInteractable {
         var context = new PickupDef.GrantContext { body = body, pickupIndex = pickup.pickupIndex };
         def.attemptGrant(ref context);
         if (!context.shouldDestroy) return;
-        pickup = old != EquipmentIndex.None ? new UniquePickup(PickupCatalog.FindPickupIndex(old)) : UniquePickup.none;
+        // A consumed pickup keeps its pickup until the deferred destroy at the frame's end, as in the engine.
+        if (old == EquipmentIndex.None) { consumed = true; NetworkServer.Destroy(gameObject); return; }
+        pickup = new UniquePickup(PickupCatalog.FindPickupIndex(old));
         var display = GetComponent<PickupDisplay>(); if (display) display.SetPickup(ref pickup, false);
-        if (pickup.isValid) return;
-        consumed = true; NetworkServer.Destroy(gameObject);
     }
 }
 public partial class PickupDisplay : MonoBehaviour {

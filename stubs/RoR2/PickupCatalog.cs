@@ -19,7 +19,6 @@ namespace RoR2 {
 [Serializable] public partial struct UniquePickup {
   public PickupIndex pickupIndex; public bool isTempItem;
   public UniquePickup(PickupIndex pickupIndex){this.pickupIndex=pickupIndex;isTempItem=false;}
-  public static readonly UniquePickup none = new(PickupIndex.none);
   public bool isValid => pickupIndex.isValid;
 }
 public partial class PickupDef {
